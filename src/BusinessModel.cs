@@ -35,7 +35,7 @@ namespace ATV61Sketchview.Model
     /// Back-end of the panel. It links controls to drive parameters, writes with range clamping,
     /// and pushes online, forced-local and preset activation states to the HMI.
     /// </summary>
-    class BusinessModel : IAsynchronousServiceLauncher
+    public class BusinessModel : IAsynchronousServiceLauncher
     {
         #region Inner types
         /// <summary>

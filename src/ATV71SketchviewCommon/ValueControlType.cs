@@ -1,0 +1,9 @@
+namespace ATV71SketchviewCommon
+{
+    public enum ValueControlType
+    {
+        NumericTextBox,
+        ComboBox,
+        CheckBox
+    }
+}
