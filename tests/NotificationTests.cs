@@ -128,9 +128,7 @@ namespace Tests
             panel.State("CFG#DeviceStates|PRM#MotorRunning").ChangeFrom(this, true);
             Assert.Equal(true, panel.Last("StartTrace"));
 
-            panel.Attribute("#FunctionModule#FunctionModule.CD.ParameterModel",
-                            "MDL#DEV#DriveFunctions|CFG#DEV#DriveFunctions|CFG#DeviceFunctionsId|CFG#Autotune|PRM#Status|ATB#enabled")
-                 .ChangeFrom(this, false);
+            panel.AutotuneEnabled().ChangeFrom(this, false);
             Assert.Equal(false, panel.Last("SetAutotuneEnabled"));
         }
     }

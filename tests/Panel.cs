@@ -66,7 +66,13 @@ namespace Tests
             return Attribute("#SystemDeviceModule#SystemDeviceModule.CD.ExtraData.ParameterModel", "MDL#Environment|" + path + "|ATB#value");
         }
 
-        public IAttribute Attribute(string managerId, string path)
+        public IAttribute AutotuneEnabled()
+        {
+            return Attribute("#FunctionModule#FunctionModule.CD.ParameterModel",
+                             "MDL#DEV#DriveFunctions|CFG#DEV#DriveFunctions|CFG#DeviceFunctionsId|CFG#Autotune|PRM#Status|ATB#enabled");
+        }
+
+        private IAttribute Attribute(string managerId, string path)
         {
             return Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(Kernel.DomainId + managerId).parameterManagerPort.GetAttribute(path);
         }
