@@ -63,7 +63,6 @@ namespace ATV61Sketchview
                 BusinessModel.OnNotificationLinkedDataHasChanged(linkId, changedAttribute.Value);
             };
 
-            UnRegisterLink(linkId);
             attribute.ValueChanged += handler;
             links.Add(linkId, new KeyValuePair<IAttribute, AttributeValueChangedEventHandler>(attribute, handler));
         }

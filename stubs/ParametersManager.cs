@@ -179,12 +179,6 @@ namespace ParametersManager.Services
 
         private static bool TryGetNumber(string text, out decimal number)
         {
-            number = 0m;
-            if (null == text)
-            {
-                return false;
-            }
-
             int unitSeparator = text.IndexOf(' ');
             string value = unitSeparator < 0 ? text : text.Substring(0, unitSeparator);
 
