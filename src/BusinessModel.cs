@@ -800,9 +800,18 @@ namespace ATV61Sketchview.Model
         public void UnregisterValueChangedHandlers()
         {
             activeConfigAttribute.ValueChanged -= configuration_ValueChanged;
-            autotuneEnabledAttribute.ValueChanged -= autotuneEnabledAttribute_ValueChanged;
-            forcedLocalAttribute.ValueChanged -= forcedLocalAttribute_ValueChanged;
-            synchronizedAttribute.ValueChanged -= synchronizedAttribute_ValueChanged;
+            if (null != autotuneEnabledAttribute)
+            {
+                autotuneEnabledAttribute.ValueChanged -= autotuneEnabledAttribute_ValueChanged;
+            }
+            if (null != forcedLocalAttribute)
+            {
+                forcedLocalAttribute.ValueChanged -= forcedLocalAttribute_ValueChanged;
+            }
+            if (null != synchronizedAttribute)
+            {
+                synchronizedAttribute.ValueChanged -= synchronizedAttribute_ValueChanged;
+            }
             il1rAttribute.ValueChanged -= registerBitAttribute_ValueChanged;
             cmdAttribute.ValueChanged -= registerBitAttribute_ValueChanged;
             cmd1Attribute.ValueChanged -= registerBitAttribute_ValueChanged;
@@ -811,6 +820,15 @@ namespace ATV61Sketchview.Model
             cmd4Attribute.ValueChanged -= registerBitAttribute_ValueChanged;
             pr2Attribute.ValueChanged -= pr2Attribute_ValueChanged;
             pr4Attribute.ValueChanged -= pr4Attribute_ValueChanged;
+            if (null != motorRunningAttribute)
+            {
+                motorRunningAttribute.ValueChanged -= OnMotorRunningAttributeValueChanged;
+            }
+            if (null != pr2ActivationAttribute && null != pr4ActivationAttribute)
+            {
+                pr2ActivationAttribute.ValueChanged -= OnPR2ActivationAttributeValueChanged;
+                pr4ActivationAttribute.ValueChanged -= OnPR4ActivationAttributeValueChanged;
+            }
         }
 
         /// <summary>
@@ -819,7 +837,7 @@ namespace ATV61Sketchview.Model
         /// </summary>
         public bool ExecuteAutotune()
         {
-            bool autotuneAsyncLauncherServiceRegistered = deviceBrick.Kernel.ServicesManager.AsynchronousServiceRegistered("AutotuneLauncher");
+            bool autotuneAsyncLauncherServiceRegistered = null != deviceBrick && deviceBrick.Kernel.ServicesManager.AsynchronousServiceRegistered("AutotuneLauncher");
             bool serviceExecuted = false;
 
             if (null != deviceBrick)

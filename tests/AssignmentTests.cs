@@ -94,6 +94,15 @@ namespace Tests
             panel.AutotuneEnabled().ChangeFrom(this, false);
 
             Assert.Empty(panel.Events);
+
+            Panel withoutStates = new Panel(description =>
+            {
+                description.Elements("Manager").First(manager => ((string)manager.Attribute("id")).StartsWith("#SystemDeviceModule")).Remove();
+                description.Descendants("ATB").First(attribute => (string)attribute.Attribute("id") == "enabled").Remove();
+            });
+            withoutStates.Model.UnregisterValueChangedHandlers();
+            withoutStates.Drive("CMD1").ChangeFrom(this, "1024");
+            Assert.Empty(withoutStates.Events);
         }
     }
 }
