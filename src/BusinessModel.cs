@@ -1472,14 +1472,18 @@ namespace ATV61Sketchview.Model
         }
 
         /// <summary>
-        /// Sets each control's LongLabel to "CODE label" when a non-empty long label exists;
-        /// otherwise it is left as it was.
+        /// Sets the LongLabel of each control that has a parameter code to "CODE label" when a
+        /// non-empty long label exists; otherwise it is left as it was.
         /// </summary>
         private void SetLongLabels()
         {
             const string longLabelAttributeId = AttributeNames.LongLabel;
             foreach (KeyValuePair<string, SketchviewControlInfo> pair in sketchviewControlsInfo)
             {
+                if (string.IsNullOrEmpty(pair.Value.ParameterCode))
+                {
+                    continue;
+                }
                 IExtendedAttribute longLabelAttribute =
                     ramConfiguration.GetParameter(pair.Value.ParameterCode).GetAttribute(longLabelAttributeId) as
                     IExtendedAttribute;

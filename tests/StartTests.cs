@@ -11,6 +11,7 @@ namespace Tests
             Panel panel = new Panel(initialize: false);
 
             Assert.False(panel.Model.Initialize(null));
+            panel.AddControl("TitleLabel", null, ValueControlType.NumericTextBox).LongLabel = "Ramps";
             Assert.True(panel.Model.Initialize(panel.Controls));
 
             Assert.Equal(new[] { "NO", "LI1", "LI2", "LI3", "LI4", "LI5", "LI6", "CD11", "C111", "C211", "C311", "C411" },
@@ -20,6 +21,7 @@ namespace Tests
             Assert.Equal("ACC Acceleration ramp time", panel.Controls["AccelerationBox"].LongLabel);
             Assert.Equal("PR2 2 preset speeds assignment", panel.Controls["Preset2Combo"].LongLabel);
             Assert.Equal("BRA Ramp adaptation", panel.Controls["RampAdaptationCheck"].LongLabel);
+            Assert.Equal("Ramps", panel.Controls["TitleLabel"].LongLabel);
             Assert.Equal(new object[] { true }, panel.Sent("SetAutotuneEnabled"));
             Assert.Equal(new object[] { false }, panel.Sent("StartTrace"));
         }
