@@ -1679,10 +1679,10 @@ namespace ATV61Sketchview.Model
                         decimal minimumDecimal;
                         decimal maximumDecimal;
                         // The bounds are parsed with decimal.TryParse's default style and the
-                        // current culture. If either bound fails to parse, the attribute is left
-                        // unchanged.
-                        if (decimal.TryParse(maximumRawValue, out maximumDecimal)
-                            && decimal.TryParse(minimumRawValue, out minimumDecimal))
+                        // invariant culture they were formatted with. If either bound fails to
+                        // parse, the attribute is left unchanged.
+                        if (decimal.TryParse(maximumRawValue, NumberStyles.Number, CultureInfo.InvariantCulture, out maximumDecimal)
+                            && decimal.TryParse(minimumRawValue, NumberStyles.Number, CultureInfo.InvariantCulture, out minimumDecimal))
                         {
                             if (valueToWriteDecimal < minimumDecimal)
                             {
