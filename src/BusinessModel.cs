@@ -168,16 +168,16 @@ namespace ATV61Sketchview.Model
                 @"DeviceModule.CD.ParameterModel";
 
             string deviceId = businessPresenter.Kernel.DomainId;
-            string prependDrvriveParamModelPath = deviceId + "#DEV#Drive#" + prependParamModelPath;
+            string prependDriveParamModelPath = deviceId + "#DEV#Drive#" + prependParamModelPath;
             // The single placeholder takes a parameter id. Used only by
             // LinkWithLIAssignableParameters.
-            valueAttributePathFormat = prependDrvriveParamModelPath + "|MDL#DeviceParameters|CFG#RAM|PRM#{0}|ATB#Value";
+            valueAttributePathFormat = prependDriveParamModelPath + "|MDL#DeviceParameters|CFG#RAM|PRM#{0}|ATB#Value";
 
             const string deviceBrickId = "DeviceModule.DD.Device";
-            string drivDeviceBrickId = deviceId + "#DEV#Drive#" + deviceBrickId;
-            deviceBrick = businessPresenter.Kernel.ElementsProvider.GetElement<DeviceBrick>(drivDeviceBrickId);
+            string driveDeviceBrickId = deviceId + "#DEV#Drive#" + deviceBrickId;
+            deviceBrick = businessPresenter.Kernel.ElementsProvider.GetElement<DeviceBrick>(driveDeviceBrickId);
 
-            parametersManagerBrick = businessPresenter.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(prependDrvriveParamModelPath);
+            parametersManagerBrick = businessPresenter.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(prependDriveParamModelPath);
             deviceModel = parametersManagerBrick.GetModel("DeviceParameters");
 
             ramConfiguration = deviceModel.GetConfiguration("RAM");
@@ -195,9 +195,9 @@ namespace ATV61Sketchview.Model
             // Retreive internal model and get states need to know if the Altivar Sketch is synchronized with device or not
             const string internalSketchtool =
                 @"SystemDeviceModule.CD.ExtraData.ParameterModel";
-            string drivInternalSketchtool = deviceId + "#SystemDeviceModule#" + internalSketchtool;
+            string driveInternalSketchtool = deviceId + "#SystemDeviceModule#" + internalSketchtool;
             ParametersManagerBrick internalModel =
-                businessPresenter.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(drivInternalSketchtool);
+                businessPresenter.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(driveInternalSketchtool);
             // Without the internal model, synchronizedAttribute stays null. Online is then always
             // false and every read and write uses the RAM configuration.
             if (null != internalModel)
@@ -308,10 +308,10 @@ namespace ATV61Sketchview.Model
 
             const string commonFunctionsModelId =
                       @"FunctionModule#FunctionModule.CD.ParameterModel";
-            string drivCommonFunctionsModelId = deviceId + "#" + commonFunctionsModelId;
+            string driveCommonFunctionsModelId = deviceId + "#" + commonFunctionsModelId;
 
             // Retrive function elements
-            ParametersManagerBrick commonFunctions = businessPresenter.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(drivCommonFunctionsModelId);
+            ParametersManagerBrick commonFunctions = businessPresenter.Kernel.ElementsProvider.GetElement<ParametersManagerBrick>(driveCommonFunctionsModelId);
             const string autotuneEnabledPath = @"MDL#DEV#DriveFunctions|CFG#DEV#DriveFunctions|CFG#DeviceFunctionsId|CFG#Autotune|PRM#Status|ATB#enabled";
             autotuneEnabledAttribute = commonFunctions.GetElement(autotuneEnabledPath) as BooleanAttribute;
             if (null != autotuneEnabledAttribute)
@@ -454,20 +454,20 @@ namespace ATV61Sketchview.Model
                     bool isOnline = (null != synchronizedAttribute && string.Equals(synchronizedAttribute.AsString(), SynchronizedYes));
 
                     // Make sure that editing attribute is false
-                    IAttribute editATtribute = GetAttributeOfParameterFromActiveConf(controlInfo.ParameterCode, AttributeNames.Editing);
+                    IAttribute editAttribute = GetAttributeOfParameterFromActiveConf(controlInfo.ParameterCode, AttributeNames.Editing);
                     // When online and an edit is already open, the editing flag is lowered and
                     // raised again. The write then starts from a fresh false-to-true transition.
-                    if (isOnline && null != editATtribute && editATtribute.AsBoolean())
+                    if (isOnline && null != editAttribute && editAttribute.AsBoolean())
                     {
-                        editATtribute.ChangeFrom(this, false);
-                        editATtribute.ChangeFrom(this, true);
+                        editAttribute.ChangeFrom(this, false);
+                        editAttribute.ChangeFrom(this, true);
                     }
 
 
                     // Get current value
-                    if (null != editATtribute && !editATtribute.AsBoolean())
+                    if (null != editAttribute && !editAttribute.AsBoolean())
                     {
-                        editATtribute.ChangeFrom(this, true);
+                        editAttribute.ChangeFrom(this, true);
                     }
                     string currentValue = string.Empty;
                     IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
@@ -506,9 +506,9 @@ namespace ATV61Sketchview.Model
                     }
 
                     // Reset editing attribute
-                    if (null != editATtribute)
+                    if (null != editAttribute)
                     {
-                        editATtribute.ChangeFrom(this, false);
+                        editAttribute.ChangeFrom(this, false);
                     }
 
                     // Return current value
@@ -1114,14 +1114,14 @@ namespace ATV61Sketchview.Model
         private static bool IsRegisterBitActive(string prefix, string name, string currentValue)
         {
             bool active = false;
-            int parameterId;
-            if (name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && int.TryParse(name.Substring(prefix.Length), NumberStyles.Integer, CultureInfo.InvariantCulture, out parameterId))
+            int bitNumber;
+            if (name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase) && int.TryParse(name.Substring(prefix.Length), NumberStyles.Integer, CultureInfo.InvariantCulture, out bitNumber))
             {
-                int parameterIndex = parameterId - 1;
+                int bitIndex = bitNumber - 1;
 
                 BitArray bitArray = GetBits(currentValue);
 
-                active = bitArray[parameterIndex];
+                active = bitArray[bitIndex];
             }
             
             return active;
@@ -1133,10 +1133,10 @@ namespace ATV61Sketchview.Model
         /// </summary>
         private static BitArray GetBits(string value)
         {
-            ushort answer;
-            if (ushort.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out answer))
+            ushort registerValue;
+            if (ushort.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out registerValue))
             {
-                byte[] values = BitConverter.GetBytes(answer);
+                byte[] values = BitConverter.GetBytes(registerValue);
                 return new BitArray(values);
             }
             else
@@ -1803,16 +1803,16 @@ namespace ATV61Sketchview.Model
         /// </summary>
         public string GetDisplayedValueOfCode(string parameterId, string code)
         {
-            string diisplayedValue = string.Empty;
+            string displayedValue = string.Empty;
             IEnumerableAttribute enumerableAttribute =
                 (ramConfiguration.GetParameter(parameterId).GetAttribute("Value") as IEnumerableAttribute);
 
             if (null != enumerableAttribute)
             {
-                diisplayedValue = enumerableAttribute.GetDisplayedValueFromCode(code);
+                displayedValue = enumerableAttribute.GetDisplayedValueFromCode(code);
             }
 
-            return diisplayedValue;
+            return displayedValue;
         }
     }
 }
