@@ -260,10 +260,8 @@ namespace ATV61Sketchview.Model
                     SettingParameterShortLabels = new Dictionary<int, string>(content.Count);
                     foreach (IParameter settingParameter in content)
                     {
-                        const string modbusAddress =
-                            AttributeNames.ModbusAddress;
                         IAttribute settingMbAddress =
-                            ramConfiguration.GetParameter(settingParameter.Id).GetAttribute(modbusAddress) as IExtendedAttribute;
+                            ramConfiguration.GetParameter(settingParameter.Id).GetAttribute(AttributeNames.ModbusAddress);
 
                         int modbusAddressValue;
                         if (null == settingMbAddress || !int.TryParse(settingMbAddress.AsString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out modbusAddressValue))
@@ -406,17 +404,15 @@ namespace ATV61Sketchview.Model
         {
             if (null != controlInfo && !string.IsNullOrEmpty(controlInfo.ParameterCode))
             {
-                const string valueAttributeId = AttributeNames.Value;
                 IParameter parameter = ramConfiguration.GetParameter(controlInfo.ParameterCode);
                 IExtendedAttribute valueAttribute =
-                    parameter.GetAttribute(valueAttributeId) as IExtendedAttribute;
-                IAttribute attribute = valueAttribute;
+                    parameter.GetAttribute(AttributeNames.Value);
                 if (null != valueAttribute)
                 {
                     IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
                     object[] services =
                         servicesManager.ExecuteInternalService(BusinessModel.ServiceIds.ParametersManager,
-                                                               PMServicesType.GetAttributeEditValue, attribute);
+                                                               PMServicesType.GetAttributeEditValue, valueAttribute);
                     if (null != services && services.Length > 0 && null != services[0])
                     {
                         return services[0];
@@ -482,7 +478,7 @@ namespace ATV61Sketchview.Model
                     // If need to write the same value and force write enabled write value to synchronized parameter
                     if (!string.IsNullOrEmpty(currentValue) && forceWrite && string.Equals(currentValue, valueToWrite) && deviceBrick.SynchronousServiceExists(ServiceIds.WriteSyncParameter))
                     {
-                        IParameter parameter = (valueAttribute.Parent as IParameter);
+                        IParameter parameter = valueAttribute.Parent;
                         services =
                             servicesManager.ExecuteInternalService(ServiceIds.WriteSyncParameter, deviceBrick,
                                                                    new object[] { parameter });
@@ -570,7 +566,7 @@ namespace ATV61Sketchview.Model
             }
             foreach(string pId in parameterIdsAssignableToLIs)
             {
-                IExtendedAttribute assignationAttribute = ramConfiguration.GetParameter(pId).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                IExtendedAttribute assignationAttribute = ramConfiguration.GetParameter(pId).GetAttribute(AttributeNames.Value);
                 if(string.Equals(assignationAttribute.AsString(), parameterId))
                 {
                     string assignedParameterShortLabel = GetShortLabel(pId);
@@ -625,7 +621,7 @@ namespace ATV61Sketchview.Model
 
             foreach (string pId in parameterIdsAssignableToLIs)
             {
-                IExtendedAttribute assignationAttribute = ramConfiguration.GetParameter(pId).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                IExtendedAttribute assignationAttribute = ramConfiguration.GetParameter(pId).GetAttribute(AttributeNames.Value);
 
 
                 if (string.Equals(assignationAttribute.AsString(), parameterId))
@@ -748,7 +744,7 @@ namespace ATV61Sketchview.Model
             if (!string.IsNullOrEmpty(parameterId) && !string.IsNullOrEmpty(currentValue))
             {
                 IExtendedAttribute valueAttribute =
-                    ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                    ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value);
 
                 if (null != valueAttribute)
                 {
@@ -757,7 +753,7 @@ namespace ATV61Sketchview.Model
                     object[] services =
                         servicesManager.ExecuteInternalService(BusinessModel.ServiceIds.ParametersManager,
                                                                PMServicesType.GetIncrementedAttributeValue,
-                                                               (IAttribute)valueAttribute,
+                                                               valueAttribute,
                                                                currentEditValue);
                     if (null != services && services.Length > 0 && null != services[0])
                     {
@@ -777,7 +773,7 @@ namespace ATV61Sketchview.Model
             if (!string.IsNullOrEmpty(parameterId) && !string.IsNullOrEmpty(currentValue))
             {
                 IExtendedAttribute valueAttribute =
-                    ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                    ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value);
 
                 if (null != valueAttribute)
                 {
@@ -862,10 +858,6 @@ namespace ATV61Sketchview.Model
         /// </summary>
         public void LinkWithDeviceParameters()
         {
-            const string decimalNumberSuffix = AttributeSuffix.DecimalNumber;
-            const string rangeChangedSuffix = AttributeSuffix.RangeChanged;
-            const string readOnlySuffix = AttributeSuffix.ReadOnly;
-
             foreach (KeyValuePair<string, SketchviewControlInfo> pair in sketchviewControlsInfo)
             {
                 if (!string.IsNullOrEmpty(pair.Value.ParameterCode))
@@ -882,7 +874,7 @@ namespace ATV61Sketchview.Model
 
                         if (null != decimalNumberAttribute)
                         {
-                            businessPresenter.RegisterLink(pair.Value.Id + decimalNumberSuffix,
+                            businessPresenter.RegisterLink(pair.Value.Id + AttributeSuffix.DecimalNumber,
                                                            decimalNumberAttribute.PMId + '|' +
                                                            decimalNumberAttribute.Path);
                         }
@@ -898,7 +890,7 @@ namespace ATV61Sketchview.Model
                                                                                                     RangeChanged);
                         if (null != rangeChangedAttr)
                         {
-                            businessPresenter.RegisterLink(pair.Value.Id + rangeChangedSuffix,
+                            businessPresenter.RegisterLink(pair.Value.Id + AttributeSuffix.RangeChanged,
                                                            rangeChangedAttr.PMId + '|' + rangeChangedAttr.Path);
                         }
                     }
@@ -912,7 +904,7 @@ namespace ATV61Sketchview.Model
                         ramConfiguration.GetParameter(pair.Value.ParameterCode).GetAttribute(AttributeNames.ReadOnly);
                     if (null != readOnlyAttribute)
                     {
-                        businessPresenter.RegisterLink(pair.Value.Id + readOnlySuffix,
+                        businessPresenter.RegisterLink(pair.Value.Id + AttributeSuffix.ReadOnly,
                                                        readOnlyAttribute.PMId + '|' + readOnlyAttribute.Path);
                     }
                 }
@@ -1155,9 +1147,8 @@ namespace ATV61Sketchview.Model
             string displayedText;
 
             // Make sure short label exists
-            const string shortLabelAttributeId = AttributeNames.ShortLabel;
             IExtendedAttribute shortLabelAttribute =
-                parameter.GetAttribute(shortLabelAttributeId) as IExtendedAttribute;
+                parameter.GetAttribute(AttributeNames.ShortLabel);
             if (null != shortLabelAttribute && !string.IsNullOrEmpty(shortLabelAttribute.AsString()))
             {
                 displayedText =
@@ -1284,12 +1275,11 @@ namespace ATV61Sketchview.Model
             if (!string.IsNullOrEmpty(controlInfo.ParameterCode))
             {
                 IExtendedAttribute valueAttribute =
-                    ramConfiguration.GetParameter(controlInfo.ParameterCode).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                    ramConfiguration.GetParameter(controlInfo.ParameterCode).GetAttribute(AttributeNames.Value);
 
-                IAttribute attribute = valueAttribute;
                 if (null != valueAttribute)
                 {
-                    Collection<string> possibleValues = GetPossibleValuesOfEditionAttribute(attribute);
+                    Collection<string> possibleValues = GetPossibleValuesOfEditionAttribute(valueAttribute);
                     if (!Utilities.AreEnumItemsEqual(possibleValues, controlInfo.EnumItems))
                     {
                         controlInfo.EnumItems = possibleValues;
@@ -1298,7 +1288,7 @@ namespace ATV61Sketchview.Model
                     IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
                     object[] services =
                         servicesManager.ExecuteInternalService(BusinessModel.ServiceIds.ParametersManager,
-                                                               PMServicesType.GetAttributeValue, attribute);
+                                                               PMServicesType.GetAttributeValue, valueAttribute);
                     if (null != services && services.Length > 0 && null != services[0])
                     {
                         controlInfo.Value = services[0];
@@ -1333,16 +1323,14 @@ namespace ATV61Sketchview.Model
                 && !string.IsNullOrEmpty(controlInfo.ParameterCode))
             {
                 IExtendedAttribute valueAttribute =
-                    ramConfiguration.GetParameter(controlInfo.ParameterCode).GetAttribute(AttributeNames.Value) as
-                    IExtendedAttribute;
+                    ramConfiguration.GetParameter(controlInfo.ParameterCode).GetAttribute(AttributeNames.Value);
 
-                IAttribute attribute = valueAttribute;
                 if (null != valueAttribute)
                 {
                     IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
                     object[] services =
                         servicesManager.ExecuteInternalService(BusinessModel.ServiceIds.ParametersManager,
-                                                               PMServicesType.GetAttributeValue, attribute);
+                                                               PMServicesType.GetAttributeValue, valueAttribute);
                     if (null != services && services.Length > 0 && null != services[0])
                     {
                         controlInfo.Value = services[0];
@@ -1390,14 +1378,12 @@ namespace ATV61Sketchview.Model
                     if (!string.IsNullOrEmpty(controlInfo.ParameterCode))
                     {
                         IExtendedAttribute valueAttribute =
-                            ramConfiguration.GetParameter(controlInfo.ParameterCode).GetAttribute(AttributeNames.Value) as
-                            IExtendedAttribute;
+                            ramConfiguration.GetParameter(controlInfo.ParameterCode).GetAttribute(AttributeNames.Value);
 
 
-                        IAttribute attribute = valueAttribute;
                         if (null != valueAttribute)
                         {
-                            Collection<string> possibleValues = GetPossibleValuesOfEditionAttribute(attribute);
+                            Collection<string> possibleValues = GetPossibleValuesOfEditionAttribute(valueAttribute);
                             if (!Utilities.AreEnumItemsEqual(possibleValues, controlInfo.EnumItems))
                             {
                                 controlInfo.EnumItems = possibleValues;
@@ -1432,7 +1418,7 @@ namespace ATV61Sketchview.Model
             string parameterId = id.Substring(ParametersAssignableToLIPrefix.Length);
 
             IExtendedAttribute valueAttribute =
-                ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value);
             if (null != valueAttribute)
             {
                 IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
@@ -1477,7 +1463,6 @@ namespace ATV61Sketchview.Model
         /// </summary>
         private void SetLongLabels()
         {
-            const string longLabelAttributeId = AttributeNames.LongLabel;
             foreach (KeyValuePair<string, SketchviewControlInfo> pair in sketchviewControlsInfo)
             {
                 if (string.IsNullOrEmpty(pair.Value.ParameterCode))
@@ -1485,8 +1470,7 @@ namespace ATV61Sketchview.Model
                     continue;
                 }
                 IExtendedAttribute longLabelAttribute =
-                    ramConfiguration.GetParameter(pair.Value.ParameterCode).GetAttribute(longLabelAttributeId) as
-                    IExtendedAttribute;
+                    ramConfiguration.GetParameter(pair.Value.ParameterCode).GetAttribute(AttributeNames.LongLabel);
                 if (null != longLabelAttribute)
                 {
                     string label = longLabelAttribute.AsString();
@@ -1505,12 +1489,9 @@ namespace ATV61Sketchview.Model
         /// </summary>
         private string GetMinMaxRawValue(string parameterId, bool minimum)
         {
-            const string minId = AttributeNames.MinValue;
-            const string maxId = AttributeNames.MaxValue;
-
-            string rangeAttributeId = minimum? minId: maxId;
+            string rangeAttributeId = minimum ? AttributeNames.MinValue : AttributeNames.MaxValue;
             IExtendedAttribute rangeAttribute =
-                ramConfiguration.GetParameter(parameterId).GetAttribute(rangeAttributeId) as IExtendedAttribute;
+                ramConfiguration.GetParameter(parameterId).GetAttribute(rangeAttributeId);
 
 
             string rawValue = string.Empty;
@@ -1544,7 +1525,7 @@ namespace ATV61Sketchview.Model
         {
             string editModeValue = string.Empty;
             IExtendedAttribute valueAttribute =
-                ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value) as IExtendedAttribute;
+                ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value);
             if (null != valueAttribute && !string.IsNullOrEmpty(rawValue))
             {
                 IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
@@ -1586,7 +1567,7 @@ namespace ATV61Sketchview.Model
             string value = string.Empty;
 
             IExtendedAttribute attribute =
-                ramConfiguration.GetParameter(parameterId).GetAttribute(attributeId) as IExtendedAttribute;
+                ramConfiguration.GetParameter(parameterId).GetAttribute(attributeId);
             if(null != attribute)
             {
                 IServicesManager servicesManager = businessPresenter.Kernel.ServicesManager;
