@@ -367,7 +367,7 @@ namespace ATV61Sketchview.Model
 
 
 
-            if (null != motorRunningAttribute && null != motorRunningAttribute)
+            if (null != motorRunningAttribute)
             {
                 motorRunningAttribute.ValueChanged += OnMotorRunningAttributeValueChanged;
                 // Sends the current motor-running state so the trace starts or stops consistently
@@ -833,7 +833,7 @@ namespace ATV61Sketchview.Model
         /// </summary>
         public bool ExecuteAutotune()
         {
-            bool autotuneAsyncLauncherServiceRegistered = null != deviceBrick && deviceBrick.Kernel.ServicesManager.AsynchronousServiceRegistered("AutotuneLauncher");
+            bool autotuneAsyncLauncherServiceRegistered = null != deviceBrick && deviceBrick.Kernel.ServicesManager.AsynchronousServiceRegistered(ServiceIds.AutotuneLauncher);
             bool serviceExecuted = false;
 
             if (null != deviceBrick)
@@ -1757,7 +1757,7 @@ namespace ATV61Sketchview.Model
             string code = string.Empty;
 
             IEnumerableAttribute enumerableAttribute;
-            if (null != (enumerableAttribute = (GetAttributeOfParameterFromRAM(parameterId, "Value") as IEnumerableAttribute)))
+            if (null != (enumerableAttribute = (GetAttributeOfParameterFromRAM(parameterId, AttributeNames.Value) as IEnumerableAttribute)))
             {
                 code = enumerableAttribute.GetCodeValueFromDisplayedValue(displayedValue);
             }
@@ -1786,7 +1786,7 @@ namespace ATV61Sketchview.Model
         {
             string displayedValue = string.Empty;
             IEnumerableAttribute enumerableAttribute =
-                (ramConfiguration.GetParameter(parameterId).GetAttribute("Value") as IEnumerableAttribute);
+                (ramConfiguration.GetParameter(parameterId).GetAttribute(AttributeNames.Value) as IEnumerableAttribute);
 
             if (null != enumerableAttribute)
             {
